@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using PageSenseSDK.Logging;
+using PageSenseSDK.Http;
+using PageSenseSDK.Constants;
+using PageSenseSDK.Utility;
+using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility;
+
+namespace PageSenseSDK.Request
+{
+    /// <summary>
+    /// Creates request object for the track goal event.
+    /// </summary>
+    public class GoalTrackingApiRequest : ApiRequest
+    {
+        private string VisitorId;
+        private string ExperimentKey;
+        private string VariationKey;
+        private string ProjectKey;
+        private string GoalLinkName;
+        private bool IsPrimaryGoal;
+        private Dictionary<string, string> CustomAttributes;
+
+        public string GetVisitorId() => VisitorId;
+        public string GetExperimentKey() => ExperimentKey;
+        public string GetVariationKey() => VariationKey;
+        public string GetProjectKey() => ProjectKey;
+        public string GetGoalLinkName() => GoalLinkName;
+        public bool GetIsPrimaryGoal() => IsPrimaryGoal;
+        public Dictionary<string, string> GetCustomAttributes() => CustomAttributes;
+
+
+        public GoalTrackingApiRequest(string visitorId,
+                                      string experimentKey,
+                                      string variationKey,
+                                      string projectKey,
+                                      string goalLinkName,
+                                      bool isPrimaryGoal,
+                                      string environmentKey,
+                                      string languageKey,
+                                      string portalName,
+                                      bool isDevelopmentMode,
+                                      Dictionary<string, string> customAttributes) : base(portalName, ApiRequestConstants.ApiRequestType.GOAL_TRACKING_REQUEST, isDevelopmentMode, environmentKey, languageKey)
+        {
+            VisitorId = visitorId;
+            ExperimentKey = experimentKey;
+            VariationKey = variationKey;
+            ProjectKey = projectKey;
+            GoalLinkName = goalLinkName;
+            IsPrimaryGoal = isPrimaryGoal;
+            CustomAttributes = customAttributes;
+        }
+
+        public override Dictionary<string, string> GetRequestParameters()
+        {
+            JObject userData = new JObject
+            {
+                {"f", GetVisitorId()}
+            };
+            JObject data = new JObject
+            {
+                { "a", GetPortalName()},
+                { "b", GetExperimentKey()},
+                { "c", GetVariationKey()},
+                { "p", GetProjectKey()},
+                { "gln", GetGoalLinkName()},
+                { "ipl", GetIsPrimaryGoal()},
+                { "ek", GetEnvironmentKey()},
+                { "lk", GetLanguageKey()},
+            };
+
+            if (CustomAttributes != null && CustomAttributes.Count > 0)
+            {
+                JArray customAttributesArray = new JArray();
+                foreach (KeyValuePair<string, string> keyValuePair in CustomAttributes)
+                {
+                    JObject customAttribute = new JObject
+                    {
+                        { "ln", keyValuePair.Key},
+                        {"v", keyValuePair.Value}
+                    };
+
+                    customAttributesArray.Add(customAttribute);
+                }
+                data["fsca"] = customAttributesArray;
+            }
+            JArray trackGoalDataArray = new JArray()
+            {
+                data
+            };
+            JObject rawData = new JObject
+            {
+                { "furd", userData },
+                { "fgrd", trackGoalDataArray }
+            };
+            var parameters = new Dictionary<string, string>()
+            {
+                {"type", ApiRequestConstants.GetTypeCode(GetApiRequestType()).ToString()},
+                {"raw", rawData.ToString()}
+            };
+            return parameters;
+        }
+
+        public override HttpRequestMessage GetHttpRequest()
+        {
+            HttpRequestMessage httpRequestMessage = null;
+            try
+            {
+                UrlFactory urlFactory = new UrlFactory(GetApiRequestType());
+                String url = urlFactory.GetRequestUrl();
+
+                httpRequestMessage = HttpRequestBuilder.CreateHttpGetRequest(url, null, GetRequestParameters());
+
+            }
+            catch (Exception ex)
+            {
+                LOGGER.Log(LoggerConstants.Level.ERROR, ex.Message);
+            }
+
+           var HttpRequestMessage = httpRequestMessage;
+            return HttpRequestMessage;
+        }
+
+        private static readonly SdkLogger LOGGER = LoggerFactory.GetLogger(typeof(GoalTrackingApiRequest).FullName);
+    }
+}

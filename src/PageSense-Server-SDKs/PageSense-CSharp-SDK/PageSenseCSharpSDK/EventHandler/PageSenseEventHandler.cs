@@ -1,0 +1,13 @@
+using System;
+
+
+namespace PageSenseSDK.EventHandler
+{
+    public class PageSenseEventHandler: IPageSenseEventHandler
+    {
+        public PageSenseEventHandler()
+        {
+
+        }
+    }
+}

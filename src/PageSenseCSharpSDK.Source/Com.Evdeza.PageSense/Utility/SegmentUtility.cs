@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using static PageSenseSDK.Constants.AudienceConstants;
+using static PageSenseSDK.Constants.LoggerConstants;
+using static PageSenseSDK.Constants.MessageConstants;
+using PageSenseSDK.Logging;
+using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility;
+
+namespace PageSenseSDK.Utility
+{
+    public class SegmentUtility
+    {
+        private static readonly SdkLogger LOGGER = LoggerFactory.GetLogger(typeof(SegmentUtility).Name);
+
+        private Dictionary<string, string> customAttributes;
+
+        /// <summary>
+        /// Constructor to initialise atttributes
+        /// </summary>
+        /// <param name="customAttributes"></param>
+        public SegmentUtility(Dictionary<string, string> customAttributes)
+        {
+            try
+            {
+                this.customAttributes = customAttributes ?? new Dictionary<string, string>();
+            }
+            catch (Exception e)
+            {
+                LOGGER.Log(Level.ERROR, e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Function to check whether the user is a valid audience
+        /// </summary>
+        /// <param name="experiment">Variable Referenced to an experiment to check audience criteria</param>
+        /// <returns></returns>
+        public bool IsAudienceProfileMatching(Entity.Experiment experiment)
+        {
+            List<bool> isConditionSatisfied = new List<bool> { };
+            List<Entity.Audience> audienceList = null;
+            ConditionType audiences_condition = ConditionType.AND;
+
+            try
+            {
+                // Check whether the experiment is targetted to all.
+                if (experiment.DoesExperimentAllowAllUsers())
+                {
+                    return true;
+                }
+
+                // Check whether attribute map is valid or not.
+                if (!DataUtility.ValidateDictionary(GetVisitorAttributes()))
+                {
+                    LOGGER.Log(Level.ERROR, MessageFactory.GetMessage(SEGMENTATION_AUDIENCEMAP_NOT_VALID));
+                    return false;
+                }
+
+                audienceList = experiment.GetAudiences();
+
+                // Check whether audience object and audience condiiton object is valid or not.
+                foreach (Entity.Audience audience in audienceList)
+                {
+                    JObject AudienceConditionJSON = audience.GetAudienceConditionJObject();
+                    if (DataUtility.ValidateJSONObject(AudienceConditionJSON))
+                    {
+                        isConditionSatisfied.Add(ValidateAudienceCondition(AudienceConditionJSON));
+                    }
+                }
+
+            }
+            catch (Exception exception)
+            {
+                LOGGER.Log(Level.SEVERE, exception.Message);
+            }
+            return ValidateConditionOperator(isConditionSatisfied, (int)audiences_condition);
+        }
+
+        /// <summary>
+        /// Function to check whether the audience conditions are satisfied or not
+        /// </summary>
+        /// <param name="audienceConditionJSON"></param>
+        /// <returns></returns>
+        private bool ValidateAudienceCondition(JObject audienceConditionJSON)
+        {
+            List<bool> isConditionSatisfied = new List<bool> { };
+
+            int condition_type = ((JObject)audienceConditionJSON)["condition_type"].Value<int>();
+            JArray conditions = (JArray)((JObject)audienceConditionJSON)["conditions"];
+
+            // Check whether condition object is valid or not.
+            foreach (JToken condition in conditions)
+            {
+                JObject conditionJSON = (JObject)condition;
+                if (DataUtility.ValidateJSONObject(conditionJSON))
+                {
+                    isConditionSatisfied.Add(ValidateConditions(conditionJSON));
+                }
+            }
+            return ValidateConditionOperator(isConditionSatisfied, condition_type);
+        }
+
+        /// <summary>
+        /// Function to check whether the audence condition sub object are satisfied or not
+        /// </summary>
+        /// <param name="conditionsJSON"></param>
+        /// <returns></returns>
+        private bool ValidateConditions(JObject conditionsJSON)
+        {
+            List<bool> isConditionSatisfied = new List<bool> { };
+
+            int condition_type = ((JObject)conditionsJSON)["condition_type"].Value<int>();
+            JArray conditions = (JArray)((JObject)conditionsJSON)["conditions"];
+
+            // Check whether condition object is valid or not.
+            foreach (JToken condition in conditions)
+            {
+                JObject conditionJSON = (JObject)condition;
+                if (DataUtility.ValidateJSONObject(conditionJSON))
+                {
+                    bool conditionResult = ValidateCondition(conditionJSON);
+                    if (condition_type == 1 && conditionResult == false)
+                        return false;
+                    if (condition_type == 2 && conditionResult)
+                        return true;
+
+                    isConditionSatisfied.Add(conditionResult);
+                }
+            }
+            return ValidateConditionOperator(isConditionSatisfied, condition_type);
+        }
+
+        /// <summary>
+        /// Function to check whether the audence conditions are satisfied or not
+        /// </summary>
+        /// <param name="conditionJSON"></param>
+        /// <returns></returns>
+        private bool ValidateCondition(JObject conditionJSON)
+        {
+            List<string> listOfValues = new List<string> { };
+
+            string type = ((JObject)conditionJSON)["name"].Value<string>();
+            int condition_operator = ((JObject)conditionJSON)["operator"].Value<int>();
+            JArray values = (JArray)((JObject)conditionJSON)["values"];
+
+            // Fetch corresponding reference attribute value.
+            string currentValue = GetVisitorAttributeValue(type);
+
+            // Check whether reference attribute value is valid or not.
+            if (!DataUtility.ValidateString(currentValue))
+            {
+                return false;
+            }
+
+            // Collect the condition values.
+            foreach (JToken value in values)
+            {
+                listOfValues.Add(value.ToString());
+            }
+
+            return ValidateAudienceMatch((ConditionOperator)condition_operator, listOfValues, currentValue);
+        }
+
+        /// <summary>
+        /// Function to check whether the user is a valid audience
+        /// </summary>
+        /// <param name="operatorType"></param>
+        /// <param name="expectedValues"></param>
+        /// <param name="currentValue"></param>
+        /// <returns></returns>
+        private bool ValidateAudienceMatch(ConditionOperator operatorType, List<string> expectedValues, string currentValue)
+        {
+            switch (operatorType)
+            {
+                case ConditionOperator.EQUAL:
+                    return expectedValues.Contains(currentValue, StringComparer.OrdinalIgnoreCase);
+
+                case ConditionOperator.NOT_EQUAL:
+                    return !expectedValues.Contains(currentValue, StringComparer.OrdinalIgnoreCase);
+
+                case ConditionOperator.CONTAIN:
+                    foreach (string expectedValue in expectedValues)
+                    {
+                        if (expectedValue.IndexOf(currentValue, StringComparison.OrdinalIgnoreCase) >= 0)
+                        {
+                            return true;
+                        }
+                    }
+                    return false;
+
+                case ConditionOperator.NOT_CONTAIN:
+                    foreach (string expectedValue in expectedValues)
+                    {
+                        if (expectedValue.IndexOf(currentValue, StringComparison.OrdinalIgnoreCase) >= 0)
+                        {
+                            return false;
+                        }
+                    }
+                    return true;
+
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Function to Validate Condition Operator
+        /// </summary>
+        /// <param name="isConditionSatisfied"></param>
+        /// <param name="conditionType"></param>
+        /// <returns></returns>
+        private bool ValidateConditionOperator(List<bool> isConditionSatisfied, int conditionType)
+        {
+
+            if (conditionType == 1)
+            {
+                return !isConditionSatisfied.Contains(false);
+            }
+            else
+            {
+                return isConditionSatisfied.Contains(true);
+            }
+
+        }
+
+        /// <summary>
+        /// Function to fetch the corresponding reference attribute value
+        /// </summary>
+        /// <param name="attributeType"></param>
+        /// <returns></returns>
+        private string GetVisitorAttributeValue(string attributeType)
+        {
+            string value;
+            if (GetVisitorAttributes().TryGetValue(attributeType, out value))
+            {
+                return value;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Function to fetch the custom attribute
+        /// </summary>
+        /// <returns></returns>
+        private Dictionary<string, string> GetVisitorAttributes()
+        {
+            return customAttributes;
+        }
+    }
+}
