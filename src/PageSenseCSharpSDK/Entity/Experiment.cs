@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using Source = PageSenseCSharpSDK.Source;
 using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility;
 using PageSenseSDK;
 using PageSenseSDK.Constants;
