@@ -19,6 +19,8 @@ namespace PageSenseCSharpSDK.Source.Com.Evdeza.PageSense
 
             string jsonFilePath = "C:/Users/User/Documents/Visual Studio 2022/PageSenseCSharpSDK/Source/Com/Evdeza/Resources/ProjectData.json";
             string outputFilePath = "C:/Users/User/Documents/Visual Studio 2022/PageSenseCSharpSDK/Source/Com/Evdeza/Resources/output.log";
+            if (args.Length > 0) jsonFilePath = args[0];
+            if (args.Length > 1) outputFilePath = args[1];
 
             StringBuilder jsonContent = new StringBuilder();
 
