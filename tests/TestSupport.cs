@@ -62,6 +62,12 @@ namespace PageSenseCSharpSDK.Tests
             return client;
         }
 
+        protected void Close(PageSenseClient client)
+        {
+            clients.Remove(client);
+            client.Close();
+        }
+
         public virtual void Dispose()
         {
             clients.ForEach(client => client.Close());

@@ -80,6 +80,8 @@ namespace PageSenseSDK
                 settingsManager = ProjectSettingManager.GetSettingsManager(projectSettings);
 
                 settingsManager.SetPollingInterval(pollingInterval);
+                settingsManager.SetIsPollActive(true);
+                settingsManager.PollProjectSettingDetails();
             }
             catch (System.Exception e)
             {
