@@ -6,18 +6,12 @@ using Xunit;
 namespace PageSenseCSharpSDK.Tests
 {
     /// <summary>Polling the settings at the builder's interval, against the stand-in.</summary>
-    public class PollingTests : ClientTestBase
+    public class PollingTests : ServerTestBase
     {
-        public override void Dispose()
-        {
-            base.Dispose();
-            StandIn.SetData(null);
-        }
-
         [Fact]
         public void AClientFollowsTheServerBetweenPollsUntilItIsClosed()
         {
-            PageSenseClient client = Build(PageSenseClientBuilder.GetProjectSettings(AccountId, SdkKey, ProjectName), pollingInterval: 1000);
+            PageSenseClient client = BuildFromServer(1000);
             Assert.Equal("Original", client.GetVariationName(Checkout, "alice@example.com", Member));
 
             StandIn.SetData(project => Experiment(project, Checkout)["experiment_status"] = 3);

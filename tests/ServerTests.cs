@@ -9,19 +9,8 @@ using Xunit;
 namespace PageSenseCSharpSDK.Tests
 {
     /// <summary>The jobs that talk to the PageSense server, against the stand-in.</summary>
-    public class ServerTests : ClientTestBase
+    public class ServerTests : ServerTestBase
     {
-        private PageSenseClient BuildFromServer()
-        {
-            return Build(PageSenseClientBuilder.GetProjectSettings(AccountId, SdkKey, ProjectName));
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            StandIn.SetData(null);
-        }
-
         [Fact]
         public void GetProjectSettingsGivesTheServersSettingsAndNullForBadInput()
         {

@@ -74,6 +74,21 @@ namespace PageSenseCSharpSDK.Tests
         }
     }
 
+    /// <summary>Clients built from the stand-in's settings; the stand-in's data is restored after each test.</summary>
+    public abstract class ServerTestBase : ClientTestBase
+    {
+        protected PageSenseClient BuildFromServer(int pollingInterval = 600000)
+        {
+            return Build(PageSenseClientBuilder.GetProjectSettings(AccountId, SdkKey, ProjectName), pollingInterval: pollingInterval);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            StandIn.SetData(null);
+        }
+    }
+
     /// <summary>A caller's logger that keeps what it receives.</summary>
     public class CollectingLogger : PageSenseLogger
     {
