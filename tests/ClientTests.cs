@@ -43,6 +43,10 @@ namespace PageSenseCSharpSDK.Tests
             Assert.Null(client.GetVariationName("Header Banner Test", "alice@example.com", Member));
             Assert.Null(client.GetVariationIdentifier("searchfeaturetest", "alice@example.com", Member));
             Assert.Null(client.GetVariationName("No Such Test", "alice@example.com", Member));
+
+            // A rule that can't be read turns the visitor away.
+            client = Build(SettingsJson(project => ((JObject)project["audiences"][1].SelectToken("audience_condition_json.conditions[0].conditions[0]")).Remove("values")));
+            Assert.Null(client.GetVariationName(Checkout, "alice@example.com", Member));
         }
 
         [Fact]
@@ -65,15 +69,15 @@ namespace PageSenseCSharpSDK.Tests
         [Theory]
         [InlineData("country=US;plan=premium;browser=firefox", true)]
         [InlineData("country=canada;plan=business;browser=chrome", true)]
-        [InlineData("country=Germany;region=america;plan=premium;browser=chrome", true)]
+        [InlineData("country=Germany;region=north-america;plan=premium;browser=chrome", true)]
         [InlineData("country=Germany;region=europe;plan=premium;browser=chrome", false)]
         [InlineData("country=US;plan=free;browser=firefox", false)]
-        [InlineData("country=US;plan=premium;browser=explorer", false)]
+        [InlineData("country=US;plan=premium;browser=internet-explorer", false)]
         [InlineData("country=US;browser=firefox", false)]
         public void AudienceRulesCombineTheirOperatorsWithAndAndOr(string attributes, bool matches)
         {
-            // The audience: (country equal US or Canada OR region contained in "north-america")
-            // AND (plan not equal free AND browser not contained in "internet-explorer").
+            // The audience: (country equal US or Canada OR region containing "america")
+            // AND (plan not equal free AND browser not containing "explorer").
             PageSenseClient client = Build(SettingsJson());
 
             Assert.Equal(matches, client.GetVariationName(Checkout, "sam@example.com", Attributes(attributes)) != null);

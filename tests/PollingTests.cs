@@ -28,5 +28,20 @@ namespace PageSenseCSharpSDK.Tests
             Thread.Sleep(4000);
             Assert.Equal(requestsAfterClose, StandIn.SettingsRequests());
         }
+
+        [Fact]
+        public void AFailedPollKeepsTheSettingsAndWaitsForTheNextInterval()
+        {
+            var logger = new CollectingLogger("INFO");
+            PageSenseClient client = Build(PageSenseClientBuilder.GetProjectSettings(AccountId, SdkKey, ProjectName), logger: logger, pollingInterval: 4000);
+            StandIn.SetData(project => project["project_name"] = "Another Project");
+            int requestsBefore = StandIn.SettingsRequests();
+
+            Thread.Sleep(8000);
+
+            Assert.InRange(StandIn.SettingsRequests() - requestsBefore, 1, 3);
+            Assert.True(logger.Received("ERROR The project settings data is not valid."));
+            Assert.Equal("Original", client.GetVariationName(Checkout, "alice@example.com", Member));
+        }
     }
 }

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense;
 using PageSenseSDK;
+using PageSenseSDK.Utility;
 using Xunit;
 
 namespace PageSenseCSharpSDK.Tests
@@ -56,6 +58,10 @@ namespace PageSenseCSharpSDK.Tests
         [Fact]
         public void GetAndUpdateProjectSettingsFollowsTheServer()
         {
+            // A client built from stored settings, in a process that has not fetched settings yet, takes the data center from the account id.
+            typeof(UrlFactory).GetField("dataCenterHost", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Assert.True(Build(SettingsJson()).GetAndUpdateProjectSettings(AccountId, SdkKey, ProjectName));
+
             PageSenseClient client = BuildFromServer();
             Assert.Equal("Original", client.GetVariationName(Checkout, "alice@example.com", Member));
 
@@ -70,8 +76,13 @@ namespace PageSenseCSharpSDK.Tests
         public void TheProgramActivatesAndTracksEachUserOfItsProjectData()
         {
             string output = Path.Combine(Path.GetTempPath(), "pagesense-" + Guid.NewGuid() + ".log");
+            string badKeyData = Path.ChangeExtension(output, ".json");
             try
             {
+                File.WriteAllText(badKeyData, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ProjectData.json")).Replace(SdkKey, "0000"));
+                SDKTesting.Main(new[] { badKeyData, output });
+                Assert.Contains("PageSenseClient could not be built from the project settings.", File.ReadAllText(output));
+
                 SDKTesting.Main(new[] { Path.Combine(AppContext.BaseDirectory, "ProjectData.json"), output });
 
                 string log = File.ReadAllText(output);
@@ -83,6 +94,7 @@ namespace PageSenseCSharpSDK.Tests
             finally
             {
                 File.Delete(output);
+                File.Delete(badKeyData);
             }
             foreach (string user in new[] { "alice@example.com", "bob@example.com" })
             {

@@ -94,6 +94,11 @@ namespace PageSenseSDK.Services
                     throw new Exception(MessageFactory.GetMessage(MessageConstants.PAGESENSECLIENT_GETVARIATION_VARIATION_NOT_AVAILABLE, experimentName));
                 }
 
+                if (!DataUtility.ValidateObject(experiment.GetGoalLinkName(goalName)))
+                {
+                    throw new Exception(MessageFactory.GetMessage(MessageConstants.EXPERIMENT_GOALNAME_NOT_VALID, experimentName));
+                }
+
                 MakePostApiCall(visitorId, experiment, variation, goalName, portalName, customAttributes, requestHandler);
 
                 LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.PAGESENSECLIENT_TRACKGOAL_GOAL_COMPLETED, experimentName, goalName, visitorId));

@@ -119,13 +119,16 @@ namespace PageSenseSDK.Settings
                         LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.SETTINGMANAGER_PROJECTSETTING_POLLING_STARTED));
                         UpdateProjectSettingFile();
                         LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.SETTINGMANAGER_PROJECTSETTING_POLLING_ENDED));
-                        Thread.Sleep(GetPollingInterval());
                         
                     }
                     catch (Exception e)
                     {
                         LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
 
+                    }
+                    finally
+                    {
+                        Thread.Sleep(GetPollingInterval());
                     }
 
                 }
@@ -149,7 +152,10 @@ namespace PageSenseSDK.Settings
             prevProjectSettingString = GetProjectSettings().GetProjectSettingString();
             newProjectSettingString = GetProjectSettings(sdkAccountId, sdKey, projectName, portalName);
 
-            
+            if (!DataUtility.ValidateString(newProjectSettingString))
+            {
+                throw new Exception(MessageFactory.GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_JSONDATA_NOT_VALID));
+            }
             if (newProjectSettingString.Equals(prevProjectSettingString))
             {
                  LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.SETTINGMANAGER_PROJECTSETTING_NOT_MODIFIED));
@@ -163,8 +169,8 @@ namespace PageSenseSDK.Settings
                 if (DataUtility.ValidateObject(newProjectSettings))
                 {
                     SetProjectSettings(newProjectSettings);
+                    LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.SETTINGMANAGER_NEW_PROJECTSETTING_UPDATED));
                 }
-                LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.SETTINGMANAGER_NEW_PROJECTSETTING_UPDATED));
             }         
 
         }

@@ -57,6 +57,7 @@ namespace PageSenseSDK.Settings
             catch (Exception e)
             {
                 LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
+                throw new Exception(e.Message);
             }
         }
 

@@ -355,7 +355,7 @@ namespace PageSenseSDK.Bucketing
         {
             for (int x = expectedValues.Count - 1; x >= 0; x--)
             {
-                if (expectedValues[x].ToLower().Contains(currentValue.ToLower()))
+                if (currentValue.ToLower().Contains(expectedValues[x].ToLower()))
                 {
                     return true;
                 }
@@ -374,7 +374,7 @@ namespace PageSenseSDK.Bucketing
         {
             for (int x = expectedValues.Count - 1; x >= 0; x--)
             {
-                if (expectedValues[x].ToLower().Contains(currentValue.ToLower()))
+                if (currentValue.ToLower().Contains(expectedValues[x].ToLower()))
                 {
                     return false;
                 }

@@ -73,10 +73,12 @@ namespace PageSenseSDK.Bucketing
                     if(DataUtility.ValidateObject(variation) && DataUtility.ValidateObject(userStorageService))
                     {
                         // Save the variation - If user storage service is available.
-                        SaveVariation(visitorId, variation);
-                        messageParams.Add(visitorId);
-                        messageParams.Add(experiment.ExperimentName);
-                        LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.VARIATIONDECIDER_VISITOR_VARIATION_SAVED, messageParams));
+                        if (SaveVariation(visitorId, variation))
+                        {
+                            messageParams.Add(visitorId);
+                            messageParams.Add(experiment.ExperimentName);
+                            LOGGER.Log(LoggerConstants.Level.INFO, MessageFactory.GetMessage(MessageConstants.VARIATIONDECIDER_VISITOR_VARIATION_SAVED, messageParams));
+                        }
                     }
                 }
             }
@@ -155,7 +157,8 @@ namespace PageSenseSDK.Bucketing
         /// </summary>
         /// <param name="visitorId">visitorId value</param>
         /// <param name="variation">Variation Object</param>
-        private void SaveVariation(string visitorId, Variation variation)
+        /// <returns>true when the user storage service saved the variation</returns>
+        private bool SaveVariation(string visitorId, Variation variation)
         {
             UserStorage userStorage = null;
             string userStorageData = null;
@@ -188,6 +191,7 @@ namespace PageSenseSDK.Bucketing
                         {
                             // Save the variation for a visitor with the help of the user storage service.
                             userStorageService.Save(userStorage);
+                            return true;
                         }
                         else
                         {
@@ -200,6 +204,7 @@ namespace PageSenseSDK.Bucketing
             {
                 LOGGER.Log(LoggerConstants.Level.ERROR, ex.Message);
             }
+            return false;
         }
     }
 }

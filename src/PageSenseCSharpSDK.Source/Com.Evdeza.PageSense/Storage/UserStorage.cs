@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using PageSenseSDK.Logging;
 using PageSenseSDK.Utility;
@@ -120,6 +121,7 @@ namespace PageSenseSDK.Storage
                     variationKey = userProfileMap["variation_key"];
                     userProfileData["experiment_key"] = experimentKey;
                     userProfileData["variation_key"] = variationKey;
+                    userProfileArray.Where(item => (string)item["experiment_key"] == experimentKey).ToList().ForEach(item => item.Remove());
                     userProfileArray.Add(userProfileData);
 
                 }

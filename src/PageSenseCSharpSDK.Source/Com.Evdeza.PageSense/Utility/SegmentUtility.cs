@@ -74,6 +74,7 @@ namespace PageSenseSDK.Utility
             catch (Exception exception)
             {
                 LOGGER.Log(Level.SEVERE, exception.Message);
+                return false;
             }
             return ValidateConditionOperator(isConditionSatisfied, (int)audiences_condition);
         }
@@ -183,7 +184,7 @@ namespace PageSenseSDK.Utility
                 case ConditionOperator.CONTAIN:
                     foreach (string expectedValue in expectedValues)
                     {
-                        if (expectedValue.IndexOf(currentValue, StringComparison.OrdinalIgnoreCase) >= 0)
+                        if (currentValue.IndexOf(expectedValue, StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             return true;
                         }
@@ -193,7 +194,7 @@ namespace PageSenseSDK.Utility
                 case ConditionOperator.NOT_CONTAIN:
                     foreach (string expectedValue in expectedValues)
                     {
-                        if (expectedValue.IndexOf(currentValue, StringComparison.OrdinalIgnoreCase) >= 0)
+                        if (currentValue.IndexOf(expectedValue, StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             return false;
                         }

@@ -86,6 +86,13 @@ namespace PageSenseCSharpSDK.Source.Com.Evdeza.PageSense
                     writer.WriteLine($"Goal Name: {goalName}\n");
                     writer.WriteLine("PageSense Java SDK Testing started.\n");
 
+                    if (pageSenseClient == null)
+                    {
+                        Console.WriteLine("\nPageSenseClient could not be built from the project settings.\n");
+                        writer.WriteLine("\nPageSenseClient could not be built from the project settings.\n");
+                        return;
+                    }
+
                     foreach (var userName in userNameList)
                     {
                         var attributes = userAttributeList[userName];

@@ -52,7 +52,7 @@ namespace PageSenseSDK
             }
             catch (System.Exception e)
             {
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
+                throw new Exception(e.Message);
             }
         }
 
@@ -86,6 +86,7 @@ namespace PageSenseSDK
             catch (System.Exception e)
             {
                 LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
+                throw new Exception(e.Message);
             }
         }
 
@@ -98,6 +99,7 @@ namespace PageSenseSDK
             catch (System.Exception e)
             {
                 LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
+                throw new Exception(e.Message);
             }
         }
 
@@ -267,8 +269,8 @@ namespace PageSenseSDK
 
         public void Close()
         {
-            GetProjectSettingManager().SetIsPollActive(false);
-            GetRequestHandler().Close();
+            GetProjectSettingManager()?.SetIsPollActive(false);
+            GetRequestHandler()?.Close();
             ResetPageSenseClient();
         }
 
@@ -297,6 +299,7 @@ namespace PageSenseSDK
                                 .GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_INVALID_DATACENTER));
                     }
 
+                    UrlFactory.InitialiseUrlFactory(dataCenter);
                     projectSettingString = ProjectSettingManager.GetProjectSettings(accountId, sdkKey, projectName,
                                 accountId);
                     if (DataUtility.ValidateString(projectSettingString))
@@ -318,7 +321,7 @@ namespace PageSenseSDK
                     }
                     else
                     {
-                        throw new InvalidOperationException(MessageConstants.CLIENTBUILDER_PROJECTSETTING_JSONDATA_NOT_VALID);
+                        throw new InvalidOperationException(MessageFactory.GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_JSONDATA_NOT_VALID));
                     }
 
                 }

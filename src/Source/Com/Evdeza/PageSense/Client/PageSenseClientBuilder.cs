@@ -129,7 +129,7 @@ namespace PageSenseSDK
                 }
                 else
                 {
-                    throw new InvalidOperationException(MessageConstants.CLIENTBUILDER_PROJECTSETTING_JSONDATA_NOT_VALID);
+                    throw new InvalidOperationException(MessageFactory.GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_JSONDATA_NOT_VALID));
                 }
 
 
