@@ -2,9 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using HashDepot;
+using log4net;
+using log4net.Repository.Hierarchy;
 using Newtonsoft.Json.Linq;
 using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility;
 using PageSenseSDK;
+using PageSenseSDK.Entity;
+using PageSenseSDK.Utility;
 using Xunit;
 
 namespace PageSenseCSharpSDK.Tests
@@ -120,6 +124,27 @@ namespace PageSenseCSharpSDK.Tests
             client.GetVariationName("Header Banner Test", "alice@example.com", Member);
             Assert.Contains("ERROR The experiment Header Banner Test is not running.", errorsOnly.Lines);
             Assert.DoesNotContain(errorsOnly.Lines, line => !line.StartsWith("ERROR "));
+        }
+
+        [Fact]
+        public void TheDefaultLoggerWritesToOneConsoleAppender()
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                PageSenseClientBuilder.GetBuilder(SettingsJson()).AddLogLevel("INFO").AddPollingInterval(600000).BuildClient().Close();
+            }
+
+            Assert.Single(((Hierarchy)LogManager.GetRepository()).Root.Appenders);
+        }
+
+        [Fact]
+        public void ConvertingEntitiesToAStringKeepsEveryEntity()
+        {
+            var goals = new List<object> { new Goal("Purchase Completed", "purchasecompleted", 10), new Goal("Newsletter Signup", "newslettersignup", 10) };
+            string expected = goals[0].ToString() + goals[1].ToString();
+
+            Assert.Equal(expected, DataUtility.ConvertArrayToString(goals));
+            Assert.Equal(expected, DataUtility.ConvertDictionaryToString(new Dictionary<string, object> { { "first", goals[0] }, { "second", goals[1] } }));
         }
     }
 }

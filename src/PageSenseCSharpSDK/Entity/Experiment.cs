@@ -146,6 +146,7 @@ namespace PageSenseSDK.Entity
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
                     exception.Message.ToString());
+                throw new Exception(exception.Message);
             }
         }
 

@@ -44,6 +44,7 @@ namespace PageSenseSDK.Entity
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
                     exception.Message.ToString());
+                throw new Exception(exception.Message);
             }
         }
 
@@ -70,6 +71,7 @@ namespace PageSenseSDK.Entity
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
                     exception.Message.ToString());
+                throw new Exception(exception.Message);
             }
         }
 

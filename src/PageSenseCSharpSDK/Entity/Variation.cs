@@ -54,6 +54,7 @@ namespace PageSenseSDK.Entity
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
                     exception.Message.ToString());
+                throw new Exception(exception.Message);
             }
         }
         public void SetHashValueRange(long startHashValue, long endHashValue)

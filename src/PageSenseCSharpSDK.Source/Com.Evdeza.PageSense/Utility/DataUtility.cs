@@ -589,7 +589,6 @@ namespace PageSenseSDK.Utility
                         text = experiment.ToString();
                         if (text != null)
                             objectsString.Append(text);
-                        break;
                     }
                     else if (instance is Entity.Variation)
                     {
@@ -597,7 +596,6 @@ namespace PageSenseSDK.Utility
                         text = variation.ToString();
                         if (text != null)
                             objectsString.Append(text);
-                        break;
                     }
                     else if (instance is Entity.Audience)
                     {
@@ -605,7 +603,6 @@ namespace PageSenseSDK.Utility
                         text = audience.ToString();
                         if (text != null)
                             objectsString.Append(text);
-                        break;
                     }
                     else if (instance is Entity.Goal)
                     {
@@ -613,7 +610,6 @@ namespace PageSenseSDK.Utility
                         text = goal.ToString();
                         if (text != null)
                             objectsString.Append(text);
-                        break;
                     }
                     else
                     {
@@ -655,7 +651,6 @@ namespace PageSenseSDK.Utility
                         text = experiment.ToString();
                         if (text != null)
                             objectString.Append(text);
-                        break;
                     }
                     else if (value is Entity.Variation)
                     {
@@ -663,7 +658,6 @@ namespace PageSenseSDK.Utility
                         text = variation.ToString();
                         if (text != null)
                             objectString.Append(text);
-                        break;
                     }
                     else if (value is Entity.Audience)
                     {
@@ -671,7 +665,6 @@ namespace PageSenseSDK.Utility
                         text = audience.ToString();
                         if (text != null)
                             objectString.Append(text);
-                        break;
                     }
                     else if (value is Entity.Goal)
                     {
@@ -679,7 +672,6 @@ namespace PageSenseSDK.Utility
                         text = goal.ToString();
                         if (text != null)
                             objectString.Append(text);
-                        break;
                     }
                     else
                     {

@@ -45,6 +45,7 @@ namespace PageSenseSDK.Entity
             catch (Exception e)
             {
                 LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                throw new Exception(e.Message);
             }
         }
 
@@ -78,7 +79,7 @@ namespace PageSenseSDK.Entity
         /// <returns> Audience instance as String </returns>
         public override String ToString()
         {
-            return "Audience [audienceName=" + AudienceName + ", audienceLinkName=" + AudienceLinkName + ", audienceConditionJObject=" + AudienceConditionJObject.ToString() + "]";
+            return "Audience [audienceName=" + AudienceName + ", audienceLinkName=" + AudienceLinkName + ", audienceConditionJObject=" + AudienceConditionJObject?.ToString() + "]";
         }
     }
 }

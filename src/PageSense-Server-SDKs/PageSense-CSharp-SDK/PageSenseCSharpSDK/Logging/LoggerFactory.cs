@@ -75,14 +75,14 @@ namespace PageSenseSDK.Logging
             {
                 Target = "System.out",
             };
-            PatternLayout patternLayout = new PatternLayout("%d{yyyy-MM-dd'T'HH:mm:ss.SSSZ} %p %m%n");
+            PatternLayout patternLayout = new PatternLayout("%d{yyyy-MM-dd'T'HH:mm:ss.fffzzz} %p %m%n");
             consoleAppender.Layout = patternLayout;
             Hierarchy hierarchy = (Hierarchy)LogManager.GetRepository();
             Logger rootLogger = hierarchy.Root;
             var levelObj = hierarchy.LevelMap[LoggerConstants.LogLevel.GetLevelByCode(GetSdkLogLevel()).ToString()];
             rootLogger.Level = levelObj;
-            rootLogger.AddAppender(consoleAppender);
-            BasicConfigurator.Configure(hierarchy);
+            rootLogger.RemoveAllAppenders();
+            BasicConfigurator.Configure(hierarchy, consoleAppender);
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ namespace PageSenseSDK.Logging
     public class SdkLogger
     {
         private ILog logger;
+        private String className;
         private static PageSenseLogger customLogger = null;
 
         /// <summary>
@@ -17,6 +18,7 @@ namespace PageSenseSDK.Logging
         /// <param name="logLevel">Log level in which SDK want to print logs</param>
         public SdkLogger(String className, int logLevel)
         {
+            this.className = className;
             if (IsCustomLogAvailable())
             {
                 customLogger.SetClassName(className);
@@ -77,6 +79,7 @@ namespace PageSenseSDK.Logging
             {
                 if (IsCustomLogAvailable())
                 {
+                    customLogger.SetClassName(className);
                     switch (logLevel)
                     {
                         case LoggerConstants.Level.TRACE:
