@@ -76,14 +76,15 @@ namespace PageSenseCSharpSDK.Tests
         public void TheProgramActivatesAndTracksEachUserOfItsProjectData()
         {
             string output = Path.Combine(Path.GetTempPath(), "pagesense-" + Guid.NewGuid() + ".log");
+            string projectData = Path.Combine(AppContext.BaseDirectory, "ProjectData.json");
             string badKeyData = Path.ChangeExtension(output, ".json");
             try
             {
-                File.WriteAllText(badKeyData, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ProjectData.json")).Replace(SdkKey, "0000"));
+                File.WriteAllText(badKeyData, File.ReadAllText(projectData).Replace(SdkKey, "0000"));
                 SDKTesting.Main(new[] { badKeyData, output });
                 Assert.Contains("PageSenseClient could not be built from the project settings.", File.ReadAllText(output));
 
-                SDKTesting.Main(new[] { Path.Combine(AppContext.BaseDirectory, "ProjectData.json"), output });
+                SDKTesting.Main(new[] { projectData, output });
 
                 string log = File.ReadAllText(output);
                 Assert.Equal(2, log.Split("Variation selected: Original").Length - 1);
