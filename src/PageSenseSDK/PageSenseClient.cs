@@ -328,7 +328,7 @@ namespace PageSenseSDK
                 else
                 {
                     throw new InvalidOperationException(MessageFactory
-                            .GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_INVALID_INPUTPARMETERS));
+                            .GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_INVALID_INPUTPARAMETERS));
                 }
             }
             catch (Exception e)

@@ -112,7 +112,7 @@ namespace PageSenseSDK
 
         public PageSenseClient BuildClient()
         {
-            PageSenseClient pageSensClient = null;
+            PageSenseClient pageSenseClient = null;
             try
             {
 
@@ -152,16 +152,16 @@ namespace PageSenseSDK
                     userStorageService = null;
                 }
 
-                pageSensClient = PageSenseClient.CreateNewInstance(GetProjectSettings(),
+                pageSenseClient = PageSenseClient.CreateNewInstance(GetProjectSettings(),
                         GetPollingInterval(), GetUserProfileService(), null);
 
             }
             catch (Exception e)
             {
-                pageSensClient = null;
+                pageSenseClient = null;
                 LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
             }
-            return pageSensClient;
+            return pageSenseClient;
         }
 
         public static string GetProjectSettings(string sdkAccountId, string sdkKey, string projectName)
@@ -194,7 +194,7 @@ namespace PageSenseSDK
                 else
                 {
                     throw new InvalidOperationException(MessageFactory
-                            .GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_INVALID_INPUTPARMETERS));
+                            .GetMessage(MessageConstants.CLIENTBUILDER_PROJECTSETTING_INVALID_INPUTPARAMETERS));
                 }
 
             }

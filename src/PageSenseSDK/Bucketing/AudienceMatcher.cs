@@ -41,7 +41,7 @@ namespace PageSenseSDK.Bucketing
         /// <returns></returns>
         internal static bool DoUserAttributesMatchExperimentAudienceProfile(Dictionary<string, string> audienceAttributes, Experiment experiment)
         {
-            bool imMatchingTheAudienceProfile = false;
+            bool isMatchingTheAudienceProfile = false;
 
             try
             {
@@ -73,14 +73,14 @@ namespace PageSenseSDK.Bucketing
 
                 //Validating the user attributes with the audience profile.
                 AudienceMatcher audienceMatcher = new AudienceMatcher(experiment, audienceAttributes);
-                imMatchingTheAudienceProfile = audienceMatcher.IsUserProfileMatching();
+                isMatchingTheAudienceProfile = audienceMatcher.IsUserProfileMatching();
             }
             catch (Exception e)
             {
                 throw new Exception(e.Message.ToString());
             }
 
-            return imMatchingTheAudienceProfile;
+            return isMatchingTheAudienceProfile;
         }
 
         /// <summary>
@@ -110,8 +110,8 @@ namespace PageSenseSDK.Bucketing
 
                 for (int x = 0; x < audienceProfiles.Count; x++)
                 {
-                    Audience audiene = audienceProfiles[x];
-                    audienceConditionJSON = audiene.GetAudienceConditionJObject();
+                    Audience audience = audienceProfiles[x];
+                    audienceConditionJSON = audience.GetAudienceConditionJObject();
                     if (audienceConditionJSON != null)
                     {
                         isAudienceConditionSatisfied.Add(ValidateAudienceCondition(audienceConditionJSON));

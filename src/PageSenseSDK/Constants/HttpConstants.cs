@@ -22,7 +22,7 @@ namespace PageSenseSDK.Constants
         internal const int CONNECTION_TIMEOUT = 3000;
         internal const int READ_TIMEOUT = 3000;
         internal const string CONTENT_TYPE_HEADER = "Content-Type";
-        internal const string CONTENGT_TYPE_VALUE = "application/json; utf-8";
+        internal const string CONTENT_TYPE_VALUE = "application/json; utf-8";
         internal const string ACCEPT_HEADER = "Accept";
         internal const string ACCEPT_HEADER_VALUE = "application/json";
     }

@@ -189,11 +189,11 @@ namespace PageSenseSDK.Entity
                         (MessageConstants.EXPERIMENT_VARIATIONKEY_NOT_VALID, this.ExperimentName));
                 }
 
-                foreach (Variation varIte in Variations)
+                foreach (Variation variation in Variations)
                 {
-                    if (varIte.GetVariationKey().Equals(variationKey))
+                    if (variation.GetVariationKey().Equals(variationKey))
                     {
-                        return varIte;
+                        return variation;
                     }
                 }
             }
@@ -216,11 +216,11 @@ namespace PageSenseSDK.Entity
                         (MessageConstants.EXPERIMENT_VARIATIONNAME_NOT_VALID, this.ExperimentName));
                 }
 
-                foreach (Variation varIte in Variations)
+                foreach (Variation variation in Variations)
                 {
-                    if (varIte.GetVariationName().Equals(variationName))
+                    if (variation.GetVariationName().Equals(variationName))
                     {
-                        return varIte;
+                        return variation;
                     }
                 }
             }
@@ -233,7 +233,7 @@ namespace PageSenseSDK.Entity
             return null;
         }
 
-        public Goal GetGoalLinkName(string goalName)
+        public Goal GetGoalByName(string goalName)
         {
             try
             {
@@ -243,11 +243,11 @@ namespace PageSenseSDK.Entity
                         (MessageConstants.EXPERIMENT_GOALNAME_NOT_VALID, this.ExperimentName));
                 }
 
-                foreach (Goal goalIte in Goals)
+                foreach (Goal goal in Goals)
                 {
-                    if (goalIte.GetGoalName().Equals(goalName))
+                    if (goal.GetGoalName().Equals(goalName))
                     {
-                        return goalIte;
+                        return goal;
                     }
                 }
             }

@@ -5,7 +5,7 @@ using PageSenseSDK.Constants;
 namespace PageSenseSDK.Request
 {
     /// <summary>
-    /// This API class helps to creating the WORK API REQUESTS in a structured format.
+    /// This API class helps to create the PageSense API requests in a structured format.
     /// </summary>
     public abstract class ApiRequest
     {

@@ -96,7 +96,7 @@ namespace PageSenseSDK.Request
             JObject jsonTrackingData = new JObject();
             JArray jsonVariationRawData = new JArray();
             JObject rawData = new JObject();
-            JArray CustomJsonArrayObject = new JArray();
+            JArray customAttributesArray = new JArray();
             Dictionary<string, string> requestParameters = new Dictionary<string, string>();
             jsonPayload["f"] = this.GetVisitorId();
             jsonTrackingData["a"] = this.GetPortalName();
@@ -109,14 +109,14 @@ namespace PageSenseSDK.Request
             {
                 foreach (var customKeyValue in this.GetCustomAttributes())
                 {
-                    JObject CustomObject = new JObject
+                    JObject customAttribute = new JObject
                     {
                         ["ln"] = customKeyValue.Key,
                         ["v"] = customKeyValue.Value
                     };
-                    CustomJsonArrayObject.Add(CustomObject);
+                    customAttributesArray.Add(customAttribute);
                 }
-                jsonTrackingData["fsca"] = CustomJsonArrayObject;
+                jsonTrackingData["fsca"] = customAttributesArray;
             }
             jsonVariationRawData.Add(jsonTrackingData);
             rawData["furd"] = jsonPayload;

@@ -33,7 +33,7 @@ namespace PageSenseSDK.Services
             {
                 if (!DataUtility.ValidateString(experimentName))
                 {
-                    throw new Exception(MessageFactory.GetMessage(MessageConstants.PAGESENSECLIENT_ACTIVATE_EXPERRIMENTNAME_NOT_VALID));
+                    throw new Exception(MessageFactory.GetMessage(MessageConstants.PAGESENSECLIENT_ACTIVATE_EXPERIMENTNAME_NOT_VALID));
                 }
 
                 if (!DataUtility.ValidateString(visitorId))

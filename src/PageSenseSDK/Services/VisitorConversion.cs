@@ -14,7 +14,7 @@ using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility;
 namespace PageSenseSDK.Services
 {
     /// <summary>
-    /// Contains method for initiating a call to track visitor ${goalName}
+    /// Contains method for initiating a call to track a visitor's goal
     /// </summary>
     public class VisitorConversion
     {
@@ -94,7 +94,7 @@ namespace PageSenseSDK.Services
                     throw new Exception(MessageFactory.GetMessage(MessageConstants.PAGESENSECLIENT_GETVARIATION_VARIATION_NOT_AVAILABLE, experimentName));
                 }
 
-                if (!DataUtility.ValidateObject(experiment.GetGoalLinkName(goalName)))
+                if (!DataUtility.ValidateObject(experiment.GetGoalByName(goalName)))
                 {
                     throw new Exception(MessageFactory.GetMessage(MessageConstants.EXPERIMENT_GOALNAME_NOT_VALID, experimentName));
                 }
@@ -130,7 +130,7 @@ namespace PageSenseSDK.Services
                 string environmentKey = experiment.GetEnvironmentKey();
                 string languageKey = experiment.GetLanguageKey();
 
-                Goal goal = experiment.GetGoalLinkName(goalName);
+                Goal goal = experiment.GetGoalByName(goalName);
 
                 if (DataUtility.ValidateObject(goal))
                 {

@@ -137,7 +137,7 @@ namespace PageSenseSDK.Settings
 
         private void UpdateProjectSettingFile()
         {
-            string sdKey = null;
+            string sdkKey = null;
             string sdkAccountId = null;
             string projectName = null;
             string portalName = null;
@@ -145,12 +145,12 @@ namespace PageSenseSDK.Settings
             string newProjectSettingString = null;
             ProjectSettings newProjectSettings = null; 
 
-            sdKey = GetProjectSettings().GetSdkKey();
+            sdkKey = GetProjectSettings().GetSdkKey();
             sdkAccountId = GetProjectSettings().GetSdkAccountId();
             projectName = GetProjectSettings().GetProjectName();
             portalName = GetProjectSettings().GetPortalName();
             prevProjectSettingString = GetProjectSettings().GetProjectSettingString();
-            newProjectSettingString = GetProjectSettings(sdkAccountId, sdKey, projectName, portalName);
+            newProjectSettingString = GetProjectSettings(sdkAccountId, sdkKey, projectName, portalName);
 
             if (!DataUtility.ValidateString(newProjectSettingString))
             {

@@ -50,8 +50,8 @@ namespace PageSenseSDK.Settings
             string sdkEnvironment = null;
             ProjectSettings projectSettings = null;
             Dictionary<string, Goal> goalsMap = new Dictionary<string, Goal>();
-            Dictionary<string, Experiment> Experiments = new Dictionary<string, Experiment>();
-            Dictionary<string, Audience> AudienceMap = new Dictionary<string, Audience>();
+            Dictionary<string, Experiment> experiments = new Dictionary<string, Experiment>();
+            Dictionary<string, Audience> audienceMap = new Dictionary<string, Audience>();
 
             try
             {
@@ -79,7 +79,7 @@ namespace PageSenseSDK.Settings
                 JArray audiencesJSONArray = GetValue<JArray>(projectJSON, "audiences");
                 if (DataUtility.ValidateJSONArray(audiencesJSONArray))
                 {
-                    AudienceMap = ParseAudienceJSON(audiencesJSONArray);
+                    audienceMap = ParseAudienceJSON(audiencesJSONArray);
                 }
                 else
                 {
@@ -104,8 +104,8 @@ namespace PageSenseSDK.Settings
                 {
                     foreach (JObject experimentJSON in experimentsJSONArray)
                     {
-                        Experiment experiment = ParseExperimentJSON(projectKey, projectName, experimentJSON, AudienceMap, goalsMap);
-                        Experiments.Add(experiment.GetExperimentName(),experiment);
+                        Experiment experiment = ParseExperimentJSON(projectKey, projectName, experimentJSON, audienceMap, goalsMap);
+                        experiments.Add(experiment.GetExperimentName(),experiment);
                     }
                 }
                 else
@@ -124,8 +124,8 @@ namespace PageSenseSDK.Settings
                     portalName, sdkAccountId,
                     sdkKey, sdkVersionNumber,
                     sdkLanguage, sdkEnvironment,
-                    ProjectSettingData, Experiments,
-                    AudienceMap, goalsMap);
+                    ProjectSettingData, experiments,
+                    audienceMap, goalsMap);
 
             }
             catch (Exception e)

@@ -267,12 +267,12 @@ namespace PageSenseSDK.Settings
 
         public string GetGoalLinkName(string goalName)
         {
-            string GGoalLinkName = null;
+            string goalLinkName = null;
             if (Goals.ContainsKey(goalName))
             {
-                GGoalLinkName = Goals[goalName].GetGoalLinkName();
+                goalLinkName = Goals[goalName].GetGoalLinkName();
             }
-            return GGoalLinkName; 
+            return goalLinkName; 
         }
 
         public override string ToString()

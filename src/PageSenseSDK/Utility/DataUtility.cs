@@ -633,16 +633,16 @@ namespace PageSenseSDK.Utility
         /// <summary>
         /// Function to convert a dictionary into a string
         /// </summary>
-        /// <param name="ds">Variable to be converted</param>
+        /// <param name="dataMap">Variable to be converted</param>
         /// <returns></returns>
-        public static string ConvertDictionaryToString(Dictionary<string, object> ds)
+        public static string ConvertDictionaryToString(Dictionary<string, object> dataMap)
         {
             string text = "";
             StringBuilder objectString = new StringBuilder();
 
             try
             {
-                foreach (KeyValuePair<string, object> instance in ds)
+                foreach (KeyValuePair<string, object> instance in dataMap)
                 {
                     object value = instance.Value;
                     if (value is Entity.Experiment)
@@ -695,7 +695,7 @@ namespace PageSenseSDK.Utility
         /// Function to Validate whether the given visitor tracking request is valid or not
         /// </summary>
         /// <param name="visitorId"></param>
-        /// <param name="experimnetKey"></param>
+        /// <param name="experimentKey"></param>
         /// <param name="variationKey"></param>
         /// <param name="projectKey"></param>
         /// <param name="environmentKey"></param>
@@ -703,7 +703,7 @@ namespace PageSenseSDK.Utility
         /// <param name="portalName"></param>
         /// <param name="isDevelopmentMode"></param>
         /// <returns></returns>
-        public static bool ValidateVisitorTrackingRequest(string visitorId, string experimnetKey, string variationKey, string projectKey, string environmentKey, string languageKey, string portalName, bool isDevelopmentMode)
+        public static bool ValidateVisitorTrackingRequest(string visitorId, string experimentKey, string variationKey, string projectKey, string environmentKey, string languageKey, string portalName, bool isDevelopmentMode)
         {
             List<string> inValidRows = new List<string>();
 
@@ -712,7 +712,7 @@ namespace PageSenseSDK.Utility
                 inValidRows.Add("visitor_id");
             }
 
-            if (!ValidateString(experimnetKey))
+            if (!ValidateString(experimentKey))
             {
                 inValidRows.Add("experiment_key");
             }
@@ -759,7 +759,7 @@ namespace PageSenseSDK.Utility
         /// Function to Validate whether the given goal tracking request is valid or not
         /// </summary>
         /// <param name="visitorId"></param>
-        /// <param name="experimnetKey"></param>
+        /// <param name="experimentKey"></param>
         /// <param name="variationKey"></param>
         /// <param name="projectKey"></param>
         /// <param name="goalLinkName"></param>
@@ -769,7 +769,7 @@ namespace PageSenseSDK.Utility
         /// <param name="portalName"></param>
         /// <param name="isDevelopmentMode"></param>
         /// <returns></returns>
-        public static bool ValidateGoalTrackingRequest(string visitorId, string experimnetKey, string variationKey, string projectKey, string goalLinkName, bool isPrimaryGoal, string environmentKey, string languageKey, string portalName, bool isDevelopmentMode)
+        public static bool ValidateGoalTrackingRequest(string visitorId, string experimentKey, string variationKey, string projectKey, string goalLinkName, bool isPrimaryGoal, string environmentKey, string languageKey, string portalName, bool isDevelopmentMode)
         {
             List<string> inValidRows = new List<string>();
 
@@ -779,7 +779,7 @@ namespace PageSenseSDK.Utility
                 inValidRows.Add("visitor_id");
             }
 
-            if (!ValidateString(experimnetKey))
+            if (!ValidateString(experimentKey))
             {
                 inValidRows.Add("experiment_key");
             }
@@ -801,7 +801,7 @@ namespace PageSenseSDK.Utility
 
             if (!ValidateBoolean(isPrimaryGoal))
             {
-                inValidRows.Add("goal_link_name");
+                inValidRows.Add("is_primary_goal");
             }
 
 
@@ -836,15 +836,15 @@ namespace PageSenseSDK.Utility
         /// <summary>
         /// Function to validate whether the given project setting parameters are valid or not
         /// </summary>
-        /// <param name="accoundId"></param>
+        /// <param name="accountId"></param>
         /// <param name="sdkKey"></param>
         /// <param name="projectName"></param>
         /// <returns></returns>
-        public static bool ValidateProjectSettingParameters(string accoundId, string sdkKey, string projectName)
+        public static bool ValidateProjectSettingParameters(string accountId, string sdkKey, string projectName)
         {
             List<string> inValidRow = new List<string>();
 
-            if (!ValidateString(accoundId))
+            if (!ValidateString(accountId))
             {
                 inValidRow.Add("sdk_account_id");
             }

@@ -41,7 +41,7 @@ namespace PageSenseSDK.Utility
         {
             List<bool> isConditionSatisfied = new List<bool> { };
             List<Entity.Audience> audienceList = null;
-            ConditionType audiences_condition = ConditionType.AND;
+            ConditionType audiencesCondition = ConditionType.AND;
 
             try
             {
@@ -63,10 +63,10 @@ namespace PageSenseSDK.Utility
                 // Check whether audience object and audience condiiton object is valid or not.
                 foreach (Entity.Audience audience in audienceList)
                 {
-                    JObject AudienceConditionJSON = audience.GetAudienceConditionJObject();
-                    if (DataUtility.ValidateJSONObject(AudienceConditionJSON))
+                    JObject audienceConditionJSON = audience.GetAudienceConditionJObject();
+                    if (DataUtility.ValidateJSONObject(audienceConditionJSON))
                     {
-                        isConditionSatisfied.Add(ValidateAudienceCondition(AudienceConditionJSON));
+                        isConditionSatisfied.Add(ValidateAudienceCondition(audienceConditionJSON));
                     }
                 }
 
@@ -76,7 +76,7 @@ namespace PageSenseSDK.Utility
                 LOGGER.Log(Level.SEVERE, exception.Message);
                 return false;
             }
-            return ValidateConditionOperator(isConditionSatisfied, (int)audiences_condition);
+            return ValidateConditionOperator(isConditionSatisfied, (int)audiencesCondition);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace PageSenseSDK.Utility
         {
             List<bool> isConditionSatisfied = new List<bool> { };
 
-            int condition_type = ((JObject)audienceConditionJSON)["condition_type"].Value<int>();
+            int conditionType = ((JObject)audienceConditionJSON)["condition_type"].Value<int>();
             JArray conditions = (JArray)((JObject)audienceConditionJSON)["conditions"];
 
             // Check whether condition object is valid or not.
@@ -100,7 +100,7 @@ namespace PageSenseSDK.Utility
                     isConditionSatisfied.Add(ValidateConditions(conditionJSON));
                 }
             }
-            return ValidateConditionOperator(isConditionSatisfied, condition_type);
+            return ValidateConditionOperator(isConditionSatisfied, conditionType);
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace PageSenseSDK.Utility
         {
             List<bool> isConditionSatisfied = new List<bool> { };
 
-            int condition_type = ((JObject)conditionsJSON)["condition_type"].Value<int>();
+            int conditionType = ((JObject)conditionsJSON)["condition_type"].Value<int>();
             JArray conditions = (JArray)((JObject)conditionsJSON)["conditions"];
 
             // Check whether condition object is valid or not.
@@ -122,15 +122,15 @@ namespace PageSenseSDK.Utility
                 if (DataUtility.ValidateJSONObject(conditionJSON))
                 {
                     bool conditionResult = ValidateCondition(conditionJSON);
-                    if (condition_type == 1 && conditionResult == false)
+                    if (conditionType == 1 && conditionResult == false)
                         return false;
-                    if (condition_type == 2 && conditionResult)
+                    if (conditionType == 2 && conditionResult)
                         return true;
 
                     isConditionSatisfied.Add(conditionResult);
                 }
             }
-            return ValidateConditionOperator(isConditionSatisfied, condition_type);
+            return ValidateConditionOperator(isConditionSatisfied, conditionType);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace PageSenseSDK.Utility
             List<string> listOfValues = new List<string> { };
 
             string type = ((JObject)conditionJSON)["name"].Value<string>();
-            int condition_operator = ((JObject)conditionJSON)["operator"].Value<int>();
+            int conditionOperator = ((JObject)conditionJSON)["operator"].Value<int>();
             JArray values = (JArray)((JObject)conditionJSON)["values"];
 
             // Fetch corresponding reference attribute value.
@@ -161,7 +161,7 @@ namespace PageSenseSDK.Utility
                 listOfValues.Add(value.ToString());
             }
 
-            return ValidateAudienceMatch((ConditionOperator)condition_operator, listOfValues, currentValue);
+            return ValidateAudienceMatch((ConditionOperator)conditionOperator, listOfValues, currentValue);
         }
 
         /// <summary>
