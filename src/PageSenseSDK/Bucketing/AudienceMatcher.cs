@@ -29,7 +29,7 @@ namespace PageSenseSDK.Bucketing
             }
             catch (Exception e)
             {
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
         }
 
@@ -48,13 +48,11 @@ namespace PageSenseSDK.Bucketing
                 //Validating the inputs.
                 if(experiment == null)
                 {
-                    string errMsg = "Experiment is not valid and hence the visitor attributes cannot be matched with the audience profile for the experiment.";
-                    throw new Exception(errMsg);
+                    throw new Exception("Experiment is not valid and hence the visitor attributes cannot be matched with the audience profile for the experiment.");
                 }
                 else if(String.IsNullOrEmpty(experiment.GetExperimentName()))
                 {
-                    string errMsg = "Experiment is not valid and hence the visitor attributes cannot be matched with the audience profile for the experiment.";
-                    throw new Exception(errMsg);
+                    throw new Exception("Experiment is not valid and hence the visitor attributes cannot be matched with the audience profile for the experiment.");
                 }
                 else if (experiment.DoesExperimentAllowAllUsers())
                 {
@@ -62,13 +60,11 @@ namespace PageSenseSDK.Bucketing
                 }
                 else if(audienceAttributes == null)
                 {
-                    string errMsg = "No attributes details are available for the given visitor and hence the audience profile for the experiment cannot be matched.";
-                    throw new Exception(errMsg);
+                    throw new Exception("No attributes details are available for the given visitor and hence the audience profile for the experiment cannot be matched.");
                 }
                 else if(audienceAttributes.Count == 0)
                 {
-                    string errMsg = "No attributes details are available for the given visitor and hence the audience profile for the experiment cannot be matched.";
-                    throw new Exception(errMsg);
+                    throw new Exception("No attributes details are available for the given visitor and hence the audience profile for the experiment cannot be matched.");
                 }
 
                 //Validating the user attributes with the audience profile.
@@ -77,7 +73,7 @@ namespace PageSenseSDK.Bucketing
             }
             catch (Exception e)
             {
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
 
             return isMatchingTheAudienceProfile;
@@ -99,13 +95,11 @@ namespace PageSenseSDK.Bucketing
                 audienceProfiles = experiment.GetAudiences();
                 if (audienceProfiles == null)
                 {
-                    string errMsg = "Audience profile for the experiment " + GetExperimentName() + " is not available.";
-                    throw new Exception(errMsg);
+                    throw new Exception("Audience profile for the experiment " + GetExperimentName() + " is not available.");
                 }
                 else if (audienceProfiles.Count == 0)
                 {
-                    string errMsg = "Audience profile for the experiment " + GetExperimentName() + " is not available.";
-                    throw new Exception(errMsg);
+                    throw new Exception("Audience profile for the experiment " + GetExperimentName() + " is not available.");
                 }
 
                 for (int x = 0; x < audienceProfiles.Count; x++)
@@ -118,8 +112,7 @@ namespace PageSenseSDK.Bucketing
                     }
                     else
                     {
-                        string errMsg = "Audience condition JSON for the experiment " + GetExperimentName() + " is not valid.";
-                        throw new Exception(errMsg);
+                        throw new Exception("Audience condition JSON for the experiment " + GetExperimentName() + " is not valid.");
                     }
                 }
                 
@@ -127,7 +120,7 @@ namespace PageSenseSDK.Bucketing
             }
             catch (Exception e)
             {
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
         }
 
@@ -157,8 +150,7 @@ namespace PageSenseSDK.Bucketing
                     }
                     else
                     {
-                        string errMsg = "Audience condition JSON for the experiment " + GetExperimentName() + " is not valid.";
-                        throw new Exception(errMsg);
+                        throw new Exception("Audience condition JSON for the experiment " + GetExperimentName() + " is not valid.");
                     }
                 }
 
@@ -166,7 +158,7 @@ namespace PageSenseSDK.Bucketing
             }
             catch (Exception e)
             {
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
         }
 
@@ -212,8 +204,7 @@ namespace PageSenseSDK.Bucketing
                     }
                     else
                     {
-                        string errMsg = "Audience condition JSON for the experiment " + GetExperimentName() + " is not valid.";
-                        throw new Exception(errMsg);
+                        throw new Exception("Audience condition JSON for the experiment " + GetExperimentName() + " is not valid.");
                     }
                 }
 
@@ -221,7 +212,7 @@ namespace PageSenseSDK.Bucketing
             }
             catch (Exception e)
             {
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
         }
 
@@ -263,7 +254,7 @@ namespace PageSenseSDK.Bucketing
             }
             catch (Exception e)
             {
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
         }
 
@@ -303,7 +294,7 @@ namespace PageSenseSDK.Bucketing
             }
             catch (Exception e)
             {
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
         }
 

@@ -14,14 +14,14 @@ namespace PageSenseSDK.Bucketing
     /// </summary>
     public class VariationDecider
     {
-        private PageSenseSDK.Storage.IUserStorageService userStorageService = 
+        private IUserStorageService userStorageService = 
             null;
 
         /// <summary>
         /// VariationDecider Constructor
         /// </summary>
         /// <param name="userStorageService">userStorageService value</param>
-        public VariationDecider(PageSenseSDK.Storage.IUserStorageService userStorageService)
+        public VariationDecider(IUserStorageService userStorageService)
         {
             this.userStorageService = userStorageService;
         }

@@ -44,7 +44,7 @@ namespace PageSenseSDK.Entity
             }
             catch (Exception e)
             {
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
                 throw new Exception(e.Message);
             }
         }

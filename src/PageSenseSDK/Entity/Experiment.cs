@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using Source = PageSenseCSharpSDK.Source;
 using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility;
 using PageSenseSDK;
 using PageSenseSDK.Constants;
@@ -137,7 +136,7 @@ namespace PageSenseSDK.Entity
                 }
                 else
                 {
-                    throw new Exception(Source.Com.Evdeza.PageSense.Utility.MessageFactory.GetMessage
+                    throw new Exception(MessageFactory.GetMessage
                         (MessageConstants.EXPERIMENT_INPUTPARAMETERS_NOT_VALID));
                 }
             }
@@ -145,7 +144,7 @@ namespace PageSenseSDK.Entity
             {
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
-                    exception.Message.ToString());
+                    exception.Message);
                 throw new Exception(exception.Message);
             }
         }
@@ -185,7 +184,7 @@ namespace PageSenseSDK.Entity
             {
                 if (!DataUtility.ValidateString(variationKey))
                 {
-                    throw new Exception(Source.Com.Evdeza.PageSense.Utility.MessageFactory.GetMessage
+                    throw new Exception(MessageFactory.GetMessage
                         (MessageConstants.EXPERIMENT_VARIATIONKEY_NOT_VALID, this.ExperimentName));
                 }
 
@@ -201,7 +200,7 @@ namespace PageSenseSDK.Entity
             {
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
-                    exception.Message.ToString());
+                    exception.Message);
             }
             return null;
         }
@@ -212,7 +211,7 @@ namespace PageSenseSDK.Entity
             {
                 if (!DataUtility.ValidateString(variationName))
                 {
-                    throw new Exception(Source.Com.Evdeza.PageSense.Utility.MessageFactory.GetMessage
+                    throw new Exception(MessageFactory.GetMessage
                         (MessageConstants.EXPERIMENT_VARIATIONNAME_NOT_VALID, this.ExperimentName));
                 }
 
@@ -228,7 +227,7 @@ namespace PageSenseSDK.Entity
             {
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
-                    exception.Message.ToString());
+                    exception.Message);
             }
             return null;
         }
@@ -239,7 +238,7 @@ namespace PageSenseSDK.Entity
             {
                 if (!DataUtility.ValidateString(goalName))
                 {
-                    throw new Exception(Source.Com.Evdeza.PageSense.Utility.MessageFactory.GetMessage
+                    throw new Exception(MessageFactory.GetMessage
                         (MessageConstants.EXPERIMENT_GOALNAME_NOT_VALID, this.ExperimentName));
                 }
 
@@ -255,7 +254,7 @@ namespace PageSenseSDK.Entity
             {
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
-                    exception.Message.ToString());
+                    exception.Message);
             }
             return null;
         }

@@ -43,7 +43,7 @@ namespace PageSenseSDK.Entity
             {
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
-                    exception.Message.ToString());
+                    exception.Message);
                 throw new Exception(exception.Message);
             }
         }
@@ -70,7 +70,7 @@ namespace PageSenseSDK.Entity
             {
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
-                    exception.Message.ToString());
+                    exception.Message);
                 throw new Exception(exception.Message);
             }
         }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Source = PageSenseCSharpSDK.Source;
 using PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility;
 using PageSenseSDK;
 using PageSenseSDK.Constants;
@@ -45,7 +44,7 @@ namespace PageSenseSDK.Entity
                 }
                 else
                 {
-                    throw new Exception(Source.Com.Evdeza.PageSense.Utility.MessageFactory.GetMessage
+                    throw new Exception(MessageFactory.GetMessage
                         (MessageConstants.VARIATION_INPUTPARAMETERS_NOT_VALID));
                 }
             }
@@ -53,7 +52,7 @@ namespace PageSenseSDK.Entity
             {
                 LOGGER.Log(
                     LoggerConstants.Level.ERROR,
-                    exception.Message.ToString());
+                    exception.Message);
                 throw new Exception(exception.Message);
             }
         }

@@ -69,7 +69,7 @@ namespace PageSenseSDK.Http
             catch (Exception e)
             {
                 responseString = null;
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
             }
 
             return responseString;
@@ -97,7 +97,7 @@ namespace PageSenseSDK.Http
             catch (Exception e)
             {
                 responseString = null;
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
             }
             return responseString;
         }
@@ -129,14 +129,13 @@ namespace PageSenseSDK.Http
                 }
                 else
                 {
-                    string errorMessage = "Failed to get the response from the PageSense Server.";
-                    throw new Exception(errorMessage);
+                    throw new Exception("Failed to get the response from the PageSense Server.");
                 }
             }
             catch (Exception e)
             {
                 responseString = null;
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
             }
             return responseString;
         }
@@ -168,14 +167,13 @@ namespace PageSenseSDK.Http
                 }
                 else
                 {
-                    string errorMessage = "Failed to get the response from the PageSense Server.";
-                    throw new Exception(errorMessage);
+                    throw new Exception("Failed to get the response from the PageSense Server.");
                 }
             }
             catch (Exception e)
             {
                 responseString = null;
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
             }
             return responseString;
         }
@@ -201,14 +199,13 @@ namespace PageSenseSDK.Http
                 }
                 else
                 {
-                    string errorMessage = "Failed to get the response from the PageSense Server.";
-                    throw new Exception(errorMessage);
+                    throw new Exception("Failed to get the response from the PageSense Server.");
                 }
             }
             catch (Exception e)
             {
                 responseString = null;
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
             }
             return responseString;
         }
@@ -225,7 +222,7 @@ namespace PageSenseSDK.Http
             }
             catch (Exception e)
             {
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
             }
         }
     }

@@ -119,8 +119,7 @@ namespace PageSenseSDK.Request
                 LOGGER.Log(LoggerConstants.Level.ERROR, ex.Message);
             }
 
-           var HttpRequestMessage = httpRequestMessage;
-            return HttpRequestMessage;
+            return httpRequestMessage;
         }
 
         private static readonly SdkLogger LOGGER = LoggerFactory.GetLogger(typeof(GoalTrackingApiRequest).FullName);

@@ -75,13 +75,12 @@ namespace PageSenseSDK.Settings
             
             try
             {
-                ProjectSettingManager projectSettingsManager = new ProjectSettingManager(projectSettings);
-                return projectSettingsManager;
+                return new ProjectSettingManager(projectSettings);
                 
             }
             catch (Exception e)
             {
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
                 LOGGER.Log(LoggerConstants.Level.ERROR, MessageFactory.GetMessage(MessageConstants.SETTINGMANAGER_PROJECTSETTING_CREATION_FAILURE));
                 return null;
             }

@@ -350,9 +350,7 @@ namespace PageSenseSDK.Settings
                     try
                     {
                         
-                        T val = value.ToObject<T>();
-
-                        return val;
+                        return value.ToObject<T>();
                     }
                     catch (Exception e)
                     {

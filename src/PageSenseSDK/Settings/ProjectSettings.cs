@@ -233,7 +233,7 @@ namespace PageSenseSDK.Settings
             catch (Exception e)
             {
                 experimentName = null;
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
 
             }
             return experimentName;
@@ -258,7 +258,7 @@ namespace PageSenseSDK.Settings
             catch (Exception e)
             {
                 goalName = null;
-                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message.ToString());
+                LOGGER.Log(LoggerConstants.Level.ERROR, e.Message);
 
             }
             return goalName;

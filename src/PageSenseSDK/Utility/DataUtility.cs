@@ -182,7 +182,7 @@ namespace PageSenseSDK.Utility
                     break;
                 }
 
-                if (dataEntry.Key.ToString().Length == 0 || dataEntry.Value.ToString().Length == 0)
+                if (dataEntry.Key.Length == 0 || dataEntry.Value.Length == 0)
                 {
                     flag = false;
                     break;
@@ -219,7 +219,7 @@ namespace PageSenseSDK.Utility
             catch (Exception e)
             {
                 flag = false;
-                LOGGER.Log(Level.ERROR, e.Message.ToString());
+                LOGGER.Log(Level.ERROR, e.Message);
             }
             return flag;
         }
@@ -624,7 +624,7 @@ namespace PageSenseSDK.Utility
             catch (Exception e)
             {
                 objectsString = null;
-                LOGGER.Log(Level.ERROR, e.Message.ToString());
+                LOGGER.Log(Level.ERROR, e.Message);
             }
             return objectsString == null ? null : objectsString.ToString();
 
@@ -685,7 +685,7 @@ namespace PageSenseSDK.Utility
             catch (Exception e)
             {
                 objectString = null;
-                LOGGER.Log(Level.ERROR, e.Message.ToString());
+                LOGGER.Log(Level.ERROR, e.Message);
             }
             return objectString == null ? null : objectString.ToString();
 

@@ -88,8 +88,8 @@ namespace PageSenseSDK.Utility
         {
             List<bool> isConditionSatisfied = new List<bool> { };
 
-            int conditionType = ((JObject)audienceConditionJSON)["condition_type"].Value<int>();
-            JArray conditions = (JArray)((JObject)audienceConditionJSON)["conditions"];
+            int conditionType = audienceConditionJSON["condition_type"].Value<int>();
+            JArray conditions = (JArray)audienceConditionJSON["conditions"];
 
             // Check whether condition object is valid or not.
             foreach (JToken condition in conditions)
@@ -112,8 +112,8 @@ namespace PageSenseSDK.Utility
         {
             List<bool> isConditionSatisfied = new List<bool> { };
 
-            int conditionType = ((JObject)conditionsJSON)["condition_type"].Value<int>();
-            JArray conditions = (JArray)((JObject)conditionsJSON)["conditions"];
+            int conditionType = conditionsJSON["condition_type"].Value<int>();
+            JArray conditions = (JArray)conditionsJSON["conditions"];
 
             // Check whether condition object is valid or not.
             foreach (JToken condition in conditions)
@@ -142,9 +142,9 @@ namespace PageSenseSDK.Utility
         {
             List<string> listOfValues = new List<string> { };
 
-            string type = ((JObject)conditionJSON)["name"].Value<string>();
-            int conditionOperator = ((JObject)conditionJSON)["operator"].Value<int>();
-            JArray values = (JArray)((JObject)conditionJSON)["values"];
+            string type = conditionJSON["name"].Value<string>();
+            int conditionOperator = conditionJSON["operator"].Value<int>();
+            JArray values = (JArray)conditionJSON["values"];
 
             // Fetch corresponding reference attribute value.
             string currentValue = GetVisitorAttributeValue(type);

@@ -124,9 +124,7 @@ namespace PageSenseCSharpSDK.Source.Com.Evdeza.PageSense.Utility
         {
             try
             {
-                string formatString = message;
-                object[] formatArgs = messageParams.ToArray();
-                return string.Format(formatString, formatArgs);
+                return string.Format(message, messageParams.ToArray());
             }
             catch (System.FormatException)
             {
