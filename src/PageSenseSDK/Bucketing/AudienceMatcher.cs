@@ -85,7 +85,7 @@ namespace PageSenseSDK.Bucketing
         /// <returns></returns>
         private bool IsUserProfileMatching()
         {
-            int conditionType = 1;
+            int conditionType = (int)AudienceConstants.ConditionType.AND;
             List<Audience> audienceProfiles = null;
             JObject audienceConditionJSON;
             List<bool> isAudienceConditionSatisfied = new List<bool>();
@@ -138,8 +138,8 @@ namespace PageSenseSDK.Bucketing
 
             try
             {
-                conditionType = (int)audienceConditionJSON.GetValue("condition_type");
-                conditions = (JArray)audienceConditionJSON.GetValue("conditions");
+                conditionType = (int)audienceConditionJSON.GetValue(AudienceConstants.CONDITION_TYPE);
+                conditions = (JArray)audienceConditionJSON.GetValue(AudienceConstants.CONDITION_PLURAL);
                 totalConditions = conditions.Count;
                 for(int x = 0; x < totalConditions; x++)
                 {
@@ -176,8 +176,8 @@ namespace PageSenseSDK.Bucketing
 
             try
             {
-                conditionType = (int)conditionsJSON.GetValue("condition_type");
-                conditions = (JArray)conditionsJSON.GetValue("conditions");
+                conditionType = (int)conditionsJSON.GetValue(AudienceConstants.CONDITION_TYPE);
+                conditions = (JArray)conditionsJSON.GetValue(AudienceConstants.CONDITION_PLURAL);
                 totalConditions = conditions.Count;
                 for(int x = 0; x < totalConditions; x++)
                 {
@@ -185,7 +185,7 @@ namespace PageSenseSDK.Bucketing
                     if (conditionJSON != null)
                     {
                         bool isConditionSatisfied = ValidateCondition(conditionJSON);
-                        if(conditionType == 1)
+                        if(conditionType == (int)AudienceConstants.ConditionType.AND)
                         {
                             if(!isConditionSatisfied)
                             {
@@ -232,9 +232,9 @@ namespace PageSenseSDK.Bucketing
 
             try
             {
-                attributeType = (string)conditionJSON.GetValue("type");
-                operatorType = (int)conditionJSON.GetValue("operator");
-                expectedValuesJSONArray = (JArray)conditionJSON.GetValue("values");
+                attributeType = (string)conditionJSON.GetValue(AudienceConstants.ATTRIBUTE_TYPE);
+                operatorType = (int)conditionJSON.GetValue(AudienceConstants.ATTRIBUTE_OPERATOR);
+                expectedValuesJSONArray = (JArray)conditionJSON.GetValue(AudienceConstants.ATTRIBUTE_VALUE_PLURAL);
 
                 currentValue = GetAudienceAttributeValue(attributeType);
 
@@ -273,16 +273,16 @@ namespace PageSenseSDK.Bucketing
             {
                 switch (operatorType)
                 {
-                    case 1:
+                    case (int)AudienceConstants.ConditionOperator.EQUAL:
                         isAudienceMatch = ValueEquals(expectedValues, currentValue);
                         break;
-                    case 2:
+                    case (int)AudienceConstants.ConditionOperator.NOT_EQUAL:
                         isAudienceMatch = ValueNotEquals(expectedValues, currentValue);
                         break;
-                    case 3:
+                    case (int)AudienceConstants.ConditionOperator.CONTAIN:
                         isAudienceMatch = ValueContains(expectedValues, currentValue);
                         break;
-                    case 4:
+                    case (int)AudienceConstants.ConditionOperator.NOT_CONTAIN:
                         isAudienceMatch = ValueNotContains(expectedValues, currentValue);
                         break;
                     default:
@@ -382,7 +382,7 @@ namespace PageSenseSDK.Bucketing
         /// <returns></returns>
         private bool ConditionOperator(List<bool> isConditionSatisfied, int conditionType)
         {
-            if(conditionType == 1)
+            if(conditionType == (int)AudienceConstants.ConditionType.AND)
             {
                 int index = isConditionSatisfied.FindIndex(r => r.Equals(false));
                 if(index > -1)

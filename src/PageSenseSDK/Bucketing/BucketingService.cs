@@ -17,7 +17,7 @@ namespace PageSenseSDK.Bucketing
         /// <summary>
         /// The hash values run from 1 to this value, the scale of the variations' hash ranges.
         /// </summary>
-        private const long MAX_HASH_VALUE = 10000;
+        internal const long MAX_HASH_VALUE = 10000;
 
         /// <summary>
         /// Returns the hash value (1 to 10000) of the visitor for the experiment.

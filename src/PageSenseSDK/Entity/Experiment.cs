@@ -153,7 +153,7 @@ namespace PageSenseSDK.Entity
         {
             foreach (Audience audience in Audiences)
             {
-                if (audience.GetAudienceName().Equals("all"))
+                if (audience.GetAudienceName().Equals(AudienceConstants.ALL_AUDIENCES))
                 {
                     return true;
                 }

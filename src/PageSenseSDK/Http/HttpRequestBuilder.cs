@@ -31,7 +31,7 @@ namespace PageSenseSDK.Http
                 {
                     Content = new StringContent(requestBody, Encoding.UTF8, "application/json")
                 };
-                requestMessageObj.Headers.Add("Accept", "application/json");
+                requestMessageObj.Headers.Add(HttpConstants.ACCEPT_HEADER, HttpConstants.ACCEPT_HEADER_VALUE);
                 return requestMessageObj;
             }
             catch (Exception e)

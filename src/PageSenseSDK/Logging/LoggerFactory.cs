@@ -29,7 +29,7 @@ namespace PageSenseSDK.Logging
             if (sdkLogLevel > 0 && sdkLogLevel < 7)
                 return sdkLogLevel;
             else
-                return 4;
+                return LoggerConstants.LogLevel.DefaultLogLevel();
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace PageSenseSDK.Logging
             }
             ConsoleAppender consoleAppender = new ConsoleAppender
             {
-                Target = "System.out",
+                Target = ConsoleAppender.ConsoleOut,
             };
             PatternLayout patternLayout = new PatternLayout("%d{yyyy-MM-dd'T'HH:mm:ss.fffzzz} %p %m%n");
             consoleAppender.Layout = patternLayout;

@@ -57,18 +57,18 @@ namespace PageSenseSDK.Request
         {
             JObject userData = new JObject
             {
-                {"f", GetVisitorId()}
+                {ApiRequestConstants.USER_ID, GetVisitorId()}
             };
             JObject data = new JObject
             {
-                { "a", GetPortalName()},
-                { "b", GetExperimentKey()},
-                { "c", GetVariationKey()},
-                { "p", GetProjectKey()},
-                { "gln", GetGoalLinkName()},
-                { "ipl", GetIsPrimaryGoal()},
-                { "ek", GetEnvironmentKey()},
-                { "lk", GetLanguageKey()},
+                { ApiRequestConstants.PORTAL_NAME, GetPortalName()},
+                { ApiRequestConstants.EXPERIMENT_KEY, GetExperimentKey()},
+                { ApiRequestConstants.VARIATION_KEY, GetVariationKey()},
+                { ApiRequestConstants.PROJECT_KEY, GetProjectKey()},
+                { ApiRequestConstants.GOAL_LINK_NAME, GetGoalLinkName()},
+                { ApiRequestConstants.IS_PRIMARY_GOAL, GetIsPrimaryGoal()},
+                { ApiRequestConstants.ENVIRONMENT_KEY, GetEnvironmentKey()},
+                { ApiRequestConstants.LANGUAGE_KEY, GetLanguageKey()},
             };
 
             if (CustomAttributes != null && CustomAttributes.Count > 0)
@@ -78,13 +78,13 @@ namespace PageSenseSDK.Request
                 {
                     JObject customAttribute = new JObject
                     {
-                        { "ln", keyValuePair.Key},
-                        {"v", keyValuePair.Value}
+                        { ApiRequestConstants.ATTRIBUTE_LINK_NAME, keyValuePair.Key},
+                        {ApiRequestConstants.ATTRIBUTE_VALUE, keyValuePair.Value}
                     };
 
                     customAttributesArray.Add(customAttribute);
                 }
-                data["fsca"] = customAttributesArray;
+                data[ApiRequestConstants.CUSTOM_ATTRIBUTES] = customAttributesArray;
             }
             JArray trackGoalDataArray = new JArray()
             {
@@ -92,8 +92,8 @@ namespace PageSenseSDK.Request
             };
             JObject rawData = new JObject
             {
-                { "furd", userData },
-                { "fgrd", trackGoalDataArray }
+                { ApiRequestConstants.USER_RAW_DATA, userData },
+                { ApiRequestConstants.GOAL_RAW_DATA, trackGoalDataArray }
             };
             var parameters = new Dictionary<string, string>()
             {

@@ -69,12 +69,12 @@ namespace PageSenseSDK.Request
             Dictionary<string, string> requestParameters = new Dictionary<string, string>();
             JObject requestPayload = new JObject();
             JObject requestObj = new JObject();
-            requestPayload["ai"] = this.GetAccountId();
-            requestPayload["sk"] = this.GetSdkKey();
-            requestPayload["pn"] = this.GetProjectName();
-            requestPayload["a"] = this.GetPortalName();
-            requestPayload["sgi"] = "YOUR_SGI_VALUE";
-            requestObj["fpqd"] = requestPayload;
+            requestPayload[ApiRequestConstants.ACCOUNT_ID] = this.GetAccountId();
+            requestPayload[ApiRequestConstants.SDK_KEY] = this.GetSdkKey();
+            requestPayload[ApiRequestConstants.PROJECT_NAME] = this.GetProjectName();
+            requestPayload[ApiRequestConstants.PORTAL_NAME] = this.GetPortalName();
+            requestPayload[ApiRequestConstants.SDK_GROUP_ID] = "YOUR_SGI_VALUE";
+            requestObj[ApiRequestConstants.PROJECT_QUERY_DATA] = requestPayload;
             requestParameters.Add("type", ApiRequestConstants.GetTypeCode(this.GetApiRequestType()).ToString());
             requestParameters.Add("raw", requestObj.ToString());
             return requestParameters;

@@ -98,29 +98,29 @@ namespace PageSenseSDK.Request
             JObject rawData = new JObject();
             JArray customAttributesArray = new JArray();
             Dictionary<string, string> requestParameters = new Dictionary<string, string>();
-            jsonPayload["f"] = this.GetVisitorId();
-            jsonTrackingData["a"] = this.GetPortalName();
-            jsonTrackingData["b"] = this.GetExperimentKey();
-            jsonTrackingData["c"] = this.GetVariationKey();
-            jsonTrackingData["p"] = this.GetProjectKey();
-            jsonTrackingData["ek"] = this.GetEnvironmentKey();
-            jsonTrackingData["lk"] = this.GetLanguageKey();
+            jsonPayload[ApiRequestConstants.USER_ID] = this.GetVisitorId();
+            jsonTrackingData[ApiRequestConstants.PORTAL_NAME] = this.GetPortalName();
+            jsonTrackingData[ApiRequestConstants.EXPERIMENT_KEY] = this.GetExperimentKey();
+            jsonTrackingData[ApiRequestConstants.VARIATION_KEY] = this.GetVariationKey();
+            jsonTrackingData[ApiRequestConstants.PROJECT_KEY] = this.GetProjectKey();
+            jsonTrackingData[ApiRequestConstants.ENVIRONMENT_KEY] = this.GetEnvironmentKey();
+            jsonTrackingData[ApiRequestConstants.LANGUAGE_KEY] = this.GetLanguageKey();
             if (DataUtility.ValidateDictionary(this.GetCustomAttributes()))
             {
                 foreach (var customKeyValue in this.GetCustomAttributes())
                 {
                     JObject customAttribute = new JObject
                     {
-                        ["ln"] = customKeyValue.Key,
-                        ["v"] = customKeyValue.Value
+                        [ApiRequestConstants.ATTRIBUTE_LINK_NAME] = customKeyValue.Key,
+                        [ApiRequestConstants.ATTRIBUTE_VALUE] = customKeyValue.Value
                     };
                     customAttributesArray.Add(customAttribute);
                 }
-                jsonTrackingData["fsca"] = customAttributesArray;
+                jsonTrackingData[ApiRequestConstants.CUSTOM_ATTRIBUTES] = customAttributesArray;
             }
             jsonVariationRawData.Add(jsonTrackingData);
-            rawData["furd"] = jsonPayload;
-            rawData["fvrd"] = jsonVariationRawData;
+            rawData[ApiRequestConstants.USER_RAW_DATA] = jsonPayload;
+            rawData[ApiRequestConstants.VISITOR_RAW_DATA] = jsonVariationRawData;
             requestParameters.Add("type", ApiRequestConstants.GetTypeCode(this.GetApiRequestType()).ToString());
             requestParameters.Add("raw", rawData.ToString());
             return requestParameters;

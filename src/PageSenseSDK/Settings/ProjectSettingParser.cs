@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PageSenseSDK.Bucketing;
 using PageSenseSDK.Constants;
 using PageSenseSDK.Entity;
 using PageSenseSDK.Logging;
@@ -76,7 +77,7 @@ namespace PageSenseSDK.Settings
                 sdkEnvironment = GetValue<string>(projectJSON, "sdk_environment");
 
                 //Get Audience List and Create Audience Map
-                JArray audiencesJSONArray = GetValue<JArray>(projectJSON, "audiences");
+                JArray audiencesJSONArray = GetValue<JArray>(projectJSON, AudienceConstants.AUDIENCE_PLURAL);
                 if (DataUtility.ValidateJSONArray(audiencesJSONArray))
                 {
                     audienceMap = ParseAudienceJSON(audiencesJSONArray);
@@ -87,7 +88,7 @@ namespace PageSenseSDK.Settings
                 }
 
                 //Get Goal List and Create Goal Map
-                JArray goalsJSONArray = GetValue<JArray>(projectJSON, "goals");
+                JArray goalsJSONArray = GetValue<JArray>(projectJSON, GoalConstants.GOAL_PLURAL);
                 if(DataUtility.ValidateJSONArray(goalsJSONArray))
                 {
                     goalsMap = ParseGoalJSON(goalsJSONArray);
@@ -142,17 +143,17 @@ namespace PageSenseSDK.Settings
             Variation variation = null;
             int size = 0;
 
-            string experimentKey = GetValue<string>(experimentJSON, "experiment_key");
-            string experimentName = GetValue<string>(experimentJSON, "experiment_name");
-            string experimentLinkName = GetValue<string>(experimentJSON, "experiment_link_name");
-            int experimentType = GetValue<int>(experimentJSON, "experiment_type");
-            int experimentStatus = GetValue<int> (experimentJSON, "experiment_status");
-            int permittedTraffic = GetValue<int>(experimentJSON, "permitted_traffic");
-            Boolean isDevelopmentMode = GetValue<Boolean>(experimentJSON, "is_development_mode");
-            string languageKey = GetValue<string>(experimentJSON, "language_key");
-            string languageName = GetValue<string>(experimentJSON, "language_name");
-            string environmentKey = GetValue<string>(experimentJSON, "environment_key");
-            string environmentName = GetValue<string>(experimentJSON, "environment_name");
+            string experimentKey = GetValue<string>(experimentJSON, ExperimentConstants.EXPERIMENT_KEY);
+            string experimentName = GetValue<string>(experimentJSON, ExperimentConstants.EXPERIMENT_NAME);
+            string experimentLinkName = GetValue<string>(experimentJSON, ExperimentConstants.EXPERIMENT_LINK_NAME);
+            int experimentType = GetValue<int>(experimentJSON, ExperimentConstants.EXPERIMENT_TYPE);
+            int experimentStatus = GetValue<int> (experimentJSON, ExperimentConstants.EXPERIMENT_STATUS);
+            int permittedTraffic = GetValue<int>(experimentJSON, ExperimentConstants.PERMITTED_TRAFFIC);
+            Boolean isDevelopmentMode = GetValue<Boolean>(experimentJSON, ExperimentConstants.IS_DEVELOPMENT_MODE);
+            string languageKey = GetValue<string>(experimentJSON, ExperimentConstants.LANGUAGE_KEY);
+            string languageName = GetValue<string>(experimentJSON, ExperimentConstants.LANGUAGE_NAME);
+            string environmentKey = GetValue<string>(experimentJSON, ExperimentConstants.ENVIRONMENT_KEY);
+            string environmentName = GetValue<string>(experimentJSON, ExperimentConstants.ENVIRONMENT_NAME);
             //Create Goal List, Variation List & Audience List and Assign to Experiment
             List<Goal> goals = new List<Goal>();
             List<Variation> variations = new List<Variation>();
@@ -176,7 +177,7 @@ namespace PageSenseSDK.Settings
 
                         int variationTrafficDistribution = variation.GetTrafficDistribution();
 
-                        long trafficRange = ((10000L * permittedTraffic) / 100);
+                        long trafficRange = ((BucketingService.MAX_HASH_VALUE * permittedTraffic) / 100);
 
                         long varHashRange = (trafficRange * variationTrafficDistribution) / 100;
 
@@ -196,13 +197,13 @@ namespace PageSenseSDK.Settings
 
                 }
                 //Get Experiment JSON Array , Create Target Audience and Add it to Experiment
-                JArray audiencesJSONArray = GetValue<JArray>(experimentJSON, "audiences");
+                JArray audiencesJSONArray = GetValue<JArray>(experimentJSON, AudienceConstants.AUDIENCE_PLURAL);
 
                 if (DataUtility.ValidateJSONArray(audiencesJSONArray))
                 {
                     foreach (JObject audienceLinkName in audiencesJSONArray)
                     {
-                        String audLinkName = audienceLinkName["audience_link_name"].ToString();
+                        String audLinkName = audienceLinkName[AudienceConstants.AUDIENCE_LINK_NAME].ToString();
                         Audience audience = audiencesMap[audLinkName];
                         audiences.Add(audience);
                     }
@@ -214,15 +215,15 @@ namespace PageSenseSDK.Settings
                 }
 
                 //Get Experiment JSON Array, Create Goal & Add it to Experiment
-                JArray experimentGoalJSONArray = GetValue<JArray>(experimentJSON, "goals"); 
+                JArray experimentGoalJSONArray = GetValue<JArray>(experimentJSON, GoalConstants.GOAL_PLURAL); 
 
                 if (DataUtility.ValidateJSONArray(experimentGoalJSONArray))
                 {
                     foreach (JObject experimentGoal in experimentGoalJSONArray)
                     {
                         Goal goal = null;
-                        string goalLinkName = GetValue<string>(experimentGoal, "goal_link_name");
-                        Boolean isPrimaryGoal = GetValue<Boolean>(experimentGoal, "is_primary_goal");
+                        string goalLinkName = GetValue<string>(experimentGoal, GoalConstants.GOAL_LINK_NAME);
+                        Boolean isPrimaryGoal = GetValue<Boolean>(experimentGoal, GoalConstants.IS_PRIMARY_GOAL);
 
                         if (goalsMap.ContainsKey(goalLinkName))
                         {
@@ -300,9 +301,9 @@ namespace PageSenseSDK.Settings
             {
                 foreach (JObject audienceJSON in audienceJSONArray)
                 {
-                    string audLinkName = GetValue<string>(audienceJSON, "audience_link_name");
-                    string audName = GetValue<string>(audienceJSON, "audience_name");
-                    JObject audCriteria = (JObject)audienceJSON["audience_condition_json"];
+                    string audLinkName = GetValue<string>(audienceJSON, AudienceConstants.AUDIENCE_LINK_NAME);
+                    string audName = GetValue<string>(audienceJSON, AudienceConstants.AUDIENCE_NAME);
+                    JObject audCriteria = (JObject)audienceJSON[AudienceConstants.AUDIENCE_CONDITION_JSON];
 
                     Audience audience = new Audience(audLinkName, audName, audCriteria);
 
@@ -323,9 +324,9 @@ namespace PageSenseSDK.Settings
 
                 foreach (JObject goalJSON in goalJSONArray)
                 {
-                    string goalName = GetValue<string>(goalJSON, "goal_name");
-                    string goalLinkName = GetValue<string>(goalJSON, "goal_link_name");
-                    int goalType = GetValue<int>(goalJSON, "goal_type");
+                    string goalName = GetValue<string>(goalJSON, GoalConstants.GOAL_NAME);
+                    string goalLinkName = GetValue<string>(goalJSON, GoalConstants.GOAL_LINK_NAME);
+                    int goalType = GetValue<int>(goalJSON, GoalConstants.GOAL_TYPE);
 
                     Goal goal = new Goal(goalName,goalLinkName,goalType);
                     goals.Add(goalLinkName, goal);

@@ -88,8 +88,8 @@ namespace PageSenseSDK.Utility
         {
             List<bool> isConditionSatisfied = new List<bool> { };
 
-            int conditionType = audienceConditionJSON["condition_type"].Value<int>();
-            JArray conditions = (JArray)audienceConditionJSON["conditions"];
+            int conditionType = audienceConditionJSON[CONDITION_TYPE].Value<int>();
+            JArray conditions = (JArray)audienceConditionJSON[CONDITION_PLURAL];
 
             // Check whether condition object is valid or not.
             foreach (JToken condition in conditions)
@@ -112,8 +112,8 @@ namespace PageSenseSDK.Utility
         {
             List<bool> isConditionSatisfied = new List<bool> { };
 
-            int conditionType = conditionsJSON["condition_type"].Value<int>();
-            JArray conditions = (JArray)conditionsJSON["conditions"];
+            int conditionType = conditionsJSON[CONDITION_TYPE].Value<int>();
+            JArray conditions = (JArray)conditionsJSON[CONDITION_PLURAL];
 
             // Check whether condition object is valid or not.
             foreach (JToken condition in conditions)
@@ -122,9 +122,9 @@ namespace PageSenseSDK.Utility
                 if (DataUtility.ValidateJSONObject(conditionJSON))
                 {
                     bool conditionResult = ValidateCondition(conditionJSON);
-                    if (conditionType == 1 && conditionResult == false)
+                    if (conditionType == (int)ConditionType.AND && conditionResult == false)
                         return false;
-                    if (conditionType == 2 && conditionResult)
+                    if (conditionType == (int)ConditionType.OR && conditionResult)
                         return true;
 
                     isConditionSatisfied.Add(conditionResult);
@@ -142,9 +142,9 @@ namespace PageSenseSDK.Utility
         {
             List<string> listOfValues = new List<string> { };
 
-            string type = conditionJSON["name"].Value<string>();
-            int conditionOperator = conditionJSON["operator"].Value<int>();
-            JArray values = (JArray)conditionJSON["values"];
+            string type = conditionJSON[ATTRIBUTE_NAME].Value<string>();
+            int conditionOperator = conditionJSON[ATTRIBUTE_OPERATOR].Value<int>();
+            JArray values = (JArray)conditionJSON[ATTRIBUTE_VALUE_PLURAL];
 
             // Fetch corresponding reference attribute value.
             string currentValue = GetVisitorAttributeValue(type);
@@ -215,7 +215,7 @@ namespace PageSenseSDK.Utility
         private bool ValidateConditionOperator(List<bool> isConditionSatisfied, int conditionType)
         {
 
-            if (conditionType == 1)
+            if (conditionType == (int)ConditionType.AND)
             {
                 return !isConditionSatisfied.Contains(false);
             }
