@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PageSenseCSharpSDK.Tests
 {
-    /// <summary>The jobs that talk to the PageSense server, against the stand-in.</summary>
+    /// <summary>The calls that talk to the PageSense server, against the stand-in.</summary>
     public class ServerTests : ServerTestBase
     {
         [Fact]

@@ -88,29 +88,26 @@ namespace PageSenseSDK.Utility
         {
             try
             {
+                protocol = "https";
+
+                hostName = dataCenterHost.DataCenterUrl;
+
+                mainDirectory = "psfullstacksdk";
+
+                switch (requestType)
                 {
-                    protocol = "https";
-
-                    hostName = dataCenterHost.DataCenterUrl;
-
-                    mainDirectory = "psfullstacksdk";
-
-                    switch (requestType)
-                    {
-                        case ApiRequestType.USER_TRACKING_REQUEST:
-                            subDirectory = "trackvisitor";
-                            break;
-                        case ApiRequestType.GOAL_TRACKING_REQUEST:
-                            subDirectory = "trackgoal";
-                            break;
-                        case ApiRequestType.PROJECT_SETTING_UPDATE_REQUEST:
-                            subDirectory = "updateprojectsettings";
-                            break;
-                        case ApiRequestType.EVENT_BATCH_REQUEST:
-                            subDirectory = "updateprojectsettings";
-                            break;
-                    }
-
+                    case ApiRequestType.USER_TRACKING_REQUEST:
+                        subDirectory = "trackvisitor";
+                        break;
+                    case ApiRequestType.GOAL_TRACKING_REQUEST:
+                        subDirectory = "trackgoal";
+                        break;
+                    case ApiRequestType.PROJECT_SETTING_UPDATE_REQUEST:
+                        subDirectory = "updateprojectsettings";
+                        break;
+                    case ApiRequestType.EVENT_BATCH_REQUEST:
+                        subDirectory = "updateprojectsettings";
+                        break;
                 }
             }
             catch (Exception e)
